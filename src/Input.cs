@@ -153,7 +153,7 @@ namespace GrowingPains
         /// given direction. With edge false, the current state is returned, or its inverse when
         /// down is false.
         /// </summary>
-        public static bool ButtonHit(Button button, bool down, bool edge)
+        public static bool ButtonHit(Button button, bool down = true, bool edge = true)
         {
             if (edge)
             {

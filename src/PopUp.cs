@@ -65,7 +65,7 @@ namespace GrowingPains
         /// The options array is kept, not copied; later changes to it by the caller show in the
         /// menu.
         /// </summary>
-        public PopUpMenu(string title, string[] opts)
+        public PopUpMenu(string title, params string[] opts)
         {
             // copy strings
             this.title = title;

@@ -156,7 +156,7 @@ namespace GrowingPains
 
             // If the mine cannot reach its new position, the swing bounces back. The angle has
             // already changed, so the next steps move it back the other way.
-            if (mine.MoveTo(map, objects, MinePos) != Mine.State.OK)
+            if (mine.MoveTo(map, objects, MinePos) != Direction.None)
             {
                 speed = -prevspeed;
             }

@@ -11,7 +11,7 @@ namespace GrowingPains
         /// <summary>
         /// Centred is HorCentre plus VerCentre, so 1 + 4 = 5.
         /// </summary>
-        public enum DrawFlags { None = 0, HorCentre = 1, HorRight = 2, VerCentre = 4, VerBottom = 8, Centred = 5 };
+        public enum DrawFlags { None = 0, HorCentre = 1, HorRight = 2, VerCentre = 4, VerBottom = 8, Centred = 5, VerCentreObj = 6 };
 
         static Dictionary<string, string> table;
         static string[] dbldigits;
