@@ -101,8 +101,8 @@ namespace GrowingPains
             {
                 float ang = startangle + i * (float)Math.PI * 2 / count;
                 Vector2 vector = Global.AngleDistToVector(ang, 0.5f);
-                // All blobs from one stick share the same hue and distance.
-                GlowBlob.New(Centre, scale / 4f, vector, hue, dist);
+                // All blobs from one stick share the same hue and gravity angle (2.5-3.5, roughly down).
+                GlowBlob.New(Centre, scale / 4f, vector, dist, hue);
             }
         }
 

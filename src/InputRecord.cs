@@ -123,8 +123,7 @@ namespace GrowingPains
 
         public GamePadState Read(bool startpressed, bool lbpressed, bool rbpressed)
         {
-            // The last recorded entry is never loaded here, because readpos stops at Count-1.
-            if (padcount == 0 && readpos < recording.Count - 1)
+            if (padcount == 0 && readpos < recording.Count)
             {
                 buttons = recording[readpos].buttons;
                 padcount = recording[readpos].count;

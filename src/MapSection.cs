@@ -431,8 +431,8 @@ namespace GrowingPains
 				{
 					// highlight draws only the Up and Down edges and the normal pass only Left and
 					// Right, so two calls cover all four sides.
-					if( highlight && ( dirn == (int)Direction.Left || dirn == (int)Direction.Right ) ) continue;
-                    if( !highlight && ( dirn == (int)Direction.Up || dirn == (int)Direction.Down ) ) continue;
+					if( highlight && ( Global.dirns[dirn] == Direction.Left || Global.dirns[dirn] == Direction.Right ) ) continue;
+                    if( !highlight && ( Global.dirns[dirn] == Direction.Up || Global.dirns[dirn] == Direction.Down ) ) continue;
 
 					// Where the neighbour is a bigger empty leaf, the edge is drawn as this solid
 					// leaf's side. Otherwise the matching empty leaves inside the neighbour draw

@@ -165,7 +165,7 @@ namespace GrowingPains
             // The shadow offset grows with scale; its alpha matches the text colour, so it fades
             // along with the text.
             Vector2 offset = scale * new Vector2(Global.ScaleToScreen(12f));
-            DrawText(font, batch, text, pos + offset, new Color(0f, 0f, 0f, color.A), 0f, scale, flags);
+            DrawText(font, batch, text, pos + offset, new Color((byte)0, (byte)0, (byte)0, color.A), 0f, scale, flags);
             DrawText(font, batch, text, pos, color, 0f, scale, flags);
         }
 
