@@ -10,6 +10,7 @@ namespace GrowingPains
 		{
 			using (Game1 game = new Game1())
 			{
+				game.Components.Add(new KeyboardPad(game));
 				game.Run();
 			}
 		}
