@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -17,6 +18,8 @@ namespace GrowingPains.Tests
         public readonly Game1 Game;
         public readonly KeyboardPad Pad;
         public readonly string SaveDir;
+        readonly object platform;
+        readonly MethodInfo pumpevents;
 
         public GameFixture()
         {
@@ -28,13 +31,20 @@ namespace GrowingPains.Tests
             Game.Components.Add(Pad);
             // Frames run as fast as they can; the game steps by its target elapsed time anyway.
             Game.IsFixedTimeStep = false;
-            Game.RunOneFrame();
+            // RunOneFrame does not handle SDL's events as Run's loop does, so each step hands them
+            // to MonoGame's platform first (the pad is connected through one).
+            platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            pumpevents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            Step(2);
         }
 
         public void Step(int frames)
         {
             for (int i = 0; i < frames; i++)
+            {
+                pumpevents.Invoke(platform, null);
                 Game.RunOneFrame();
+            }
         }
 
         /// <summary>
