@@ -26,7 +26,7 @@ namespace GrowingPains
         protected static void ApplyEffect(Map map)
         {
             effect.View = map.GetView();
-            effect.Techniques[0].Passes[0].Apply();
+            effect.CurrentTechnique.Passes[0].Apply();
         }
         protected Vector2 centre; //in world coordinates
         protected float scale; //in screen pixels per world meter, at default screen size
