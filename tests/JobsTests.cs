@@ -1,0 +1,369 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
+using Xunit;
+
+namespace GrowingPains.Tests
+{
+    /// <summary>
+    /// Each job of the game from its start screen, played through the running Game1 with the pad
+    /// stand-in. Every test begins at the start screen, signed out, in trial mode.
+    /// </summary>
+    [Collection("Game")]
+    public class JobsTests
+    {
+        readonly GameFixture f;
+
+        public JobsTests(GameFixture fixture)
+        {
+            f = fixture;
+            f.Pad.Held = 0;
+            Guide.SetFullGameForTest(false);
+            foreach (SignedInGamer gamer in Gamer.SignedInGamers)
+                Guide.SignOutForTest(gamer.PlayerIndex);
+            // The game sees the profile go and returns to the start screen once its message is done.
+            for (int i = 0; i < 200 && !(Current is StartMenu && Game<Level>("level") == null && Game<object>("circlestate").ToString() == "Inactive"); i++)
+                f.Step(1);
+            Assert.IsType<StartMenu>(Current);
+            if (File.Exists(SaveFile))
+                File.Delete(SaveFile);
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        T Game<T>(string name)
+        {
+            return Field<T>(f.Game, name);
+        }
+
+        Menu Current { get { return Field<Menu>(Game<Menus>("menus"), "currentmenu"); } }
+
+        string SaveFile { get { return Path.Combine(f.SaveDir, "GrowingPains", "GrowingPains.sav"); } }
+
+        void SignIn()
+        {
+            f.Press(Buttons.Start);
+            f.Step(5);
+            Assert.IsType<MainMenu>(Current);
+        }
+
+        /// <summary>
+        /// From the main menu's first row, moves the bar down to the row and presses A.
+        /// </summary>
+        void Choose(int row)
+        {
+            for (int i = 0; i < row; i++)
+                f.Press(Buttons.DPadDown);
+            f.Press(Buttons.A);
+        }
+
+        /// <summary>
+        /// Share of the back buffer's pixels that are not black.
+        /// </summary>
+        float Lit()
+        {
+            GraphicsDevice device = f.Game.GraphicsDevice;
+            Color[] pixels = new Color[device.PresentationParameters.BackBufferWidth * device.PresentationParameters.BackBufferHeight];
+            device.GetBackBufferData(pixels);
+            int lit = 0;
+            foreach (Color c in pixels)
+                if (c.R + c.G + c.B > 30)
+                    lit++;
+            return (float)lit / pixels.Length;
+        }
+
+        [Fact]
+        public void StartShowsTheStartScreenWithTheTitleMusic()
+        {
+            f.Step(2);
+            Assert.Null(Input.player);
+            Assert.True(Lit() > 0.01f);
+            // The placeholder songs are short tones, so only the song chosen and its volume are
+            // checked, not whether it is still sounding.
+            Assert.Same(ContentStore.Music.title, MediaPlayer.Queue.ActiveSong);
+            Assert.True(MediaPlayer.Volume > 0);
+        }
+
+        [Fact]
+        public void SignInChoosesStorageLoadsProgressAndShowsTheMainMenu()
+        {
+            // Progress from an earlier run of this profile.
+            GameProgress.Reset();
+            GameProgress.medalswon[0] = 2;
+            Directory.CreateDirectory(Path.GetDirectoryName(SaveFile));
+            using (BinaryWriter writer = new BinaryWriter(File.Create(SaveFile)))
+            {
+                writer.Write(1);
+                writer.Write(true);
+                for (int i = 0; i < 9; i++)
+                    writer.Write(i == 0 ? 2 : 0);
+                writer.Write(0.5f);
+                writer.Write(0.5f);
+                writer.Write(true);
+                writer.Write(0);
+                LevelTimes.SaveInfo(writer);
+            }
+            GameProgress.Reset();
+
+            SignIn();
+            Assert.Equal(PlayerIndex.One, Input.player);
+            Assert.True(Input.PlayerSignedIn(PlayerIndex.One));
+            Assert.NotNull(Global.device);
+            Assert.Equal(2, GameProgress.medalswon[0]);
+            Assert.True(GameProgress.done_tutorial);
+        }
+
+        [Fact]
+        public void MainMenuMovesTheBarOpensEachMenuAndAsksBeforeQuitting()
+        {
+            SignIn();
+            MainMenu main = (MainMenu)Current;
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.DPadUp);
+            Assert.Equal(1, Field<int>(main, "selected"));
+
+            Type[] submenus = { typeof(PlayMenu), typeof(OptionsMenu), typeof(OtherGamesMenu), typeof(CreditsMenu) };
+            GameProgress.done_tutorial = true;
+            for (int row = 0; row < submenus.Length; row++)
+            {
+                f.Press(Buttons.DPadUp);
+                f.Press(Buttons.DPadUp);
+                Choose(row);
+                Assert.IsType(submenus[row], Current);
+                f.Press(Buttons.B);
+                Assert.Same(main, Current);
+            }
+
+            // Quit (the last row in trial): No stays, Yes shows the upsell screen first, and A on
+            // it quits.
+            Choose(5);
+            Assert.NotNull(Field<PopUpMenu>(main, "quitmenu"));
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.A);
+            Assert.Null(Field<PopUpMenu>(main, "quitmenu"));
+            Assert.Same(main, Current);
+            f.Press(Buttons.A);
+            f.Press(Buttons.A);
+            Assert.NotNull(Field<Upsell>(main, "upsell"));
+            Assert.False(Exiting());
+            f.Press(Buttons.A);
+            Assert.True(Exiting());
+        }
+
+        [Fact]
+        public void PlayMenuMovesAlongLevelsOffersUnlockedDifficultiesAndZoomsThePreview()
+        {
+            Guide.SetFullGameForTest(true);
+            SignIn();
+            GameProgress.done_tutorial = true;
+            GameProgress.medalswon[0] = 1;
+            Choose(0);
+            PlayMenu play = (PlayMenu)Current;
+            float zoom = Field<float>(play, "mapscale");
+            f.Step(10);
+            Assert.True(Field<float>(play, "mapscale") < zoom);
+
+            // Level 3 is locked (level 2 has no medal): A starts nothing.
+            f.Press(Buttons.DPadRight);
+            f.Press(Buttons.DPadRight);
+            Assert.Equal(2, Field<int>(play, "level"));
+            Assert.False(GameProgress.LevelOpen(2));
+            f.Press(Buttons.A);
+            f.Step(3);
+            Assert.Null(Game<Level>("level"));
+            Assert.Same(play, Current);
+
+            // Level 1 has a medal: the pop-up offers Easy and Medium, Hard is disabled.
+            f.Press(Buttons.DPadLeft);
+            f.Press(Buttons.DPadLeft);
+            f.Press(Buttons.A);
+            PopUpMenu difficulty = Field<PopUpMenu>(play, "selectdiff");
+            Assert.Equal(new[] { true, true, false }, Field<bool[]>(difficulty, "enabled"));
+            f.Press(Buttons.B);
+            Assert.Null(Field<PopUpMenu>(play, "selectdiff"));
+        }
+
+        [Fact]
+        public void LeaderboardSwitchesListsShowsMyTimeAndScrolls()
+        {
+            SignIn();
+            string me = Input.GetGamer().Gamertag;
+            LevelTimes.Reset();
+            for (int i = 0; i < 15; i++)
+                LevelTimes.New(0, Difficulty.Easy, new LevelTimes.Entry("Gamer" + i, TimeSpan.FromSeconds(10 + i), null));
+            LevelTimes.New(0, Difficulty.Easy, new LevelTimes.Entry(me, TimeSpan.FromSeconds(30), null));
+            LevelTimes.New(0, Difficulty.Medium, new LevelTimes.Entry(me, TimeSpan.FromSeconds(50), null));
+            LevelTimes.FoldInNewEntries();
+            GameProgress.done_tutorial = true;
+            Choose(0);
+            PlayMenu play = (PlayMenu)Current;
+
+            f.Press(Buttons.X);
+            Assert.Equal(15, Field<int>(play, "leader_select"));
+            f.Press(Buttons.DPadUp);
+            Assert.Equal(14, Field<int>(play, "leader_select"));
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.DPadDown);
+            Assert.Equal(15, Field<int>(play, "leader_select"));
+
+            f.Press(Buttons.LeftShoulder);
+            Assert.Equal(LevelTimes.Filter.Friends, Field<LevelTimes.Filter>(play, "leader_filter"));
+            Assert.Equal(0, Field<int>(play, "leader_select"));
+            f.Press(Buttons.X);
+            Assert.Equal(0, Field<int>(play, "leader_select"));
+            f.Press(Buttons.RightShoulder);
+            Assert.Equal(Difficulty.Medium, Field<Difficulty>(play, "leader_diff"));
+            f.Press(Buttons.RightShoulder);
+            f.Press(Buttons.RightShoulder);
+            Assert.Equal(Difficulty.Easy, Field<Difficulty>(play, "leader_diff"));
+            f.Press(Buttons.LeftShoulder);
+            Assert.Equal(LevelTimes.Filter.Everyone, Field<LevelTimes.Filter>(play, "leader_filter"));
+            LevelTimes.Reset();
+        }
+
+        [Fact]
+        public void OptionsChangeWithLeftRightAndAreKeptWhenLeftAndAfterARestart()
+        {
+            SignIn();
+            Choose(1);
+            float sound = Sound.SoundVolume;
+            f.Press(Buttons.DPadRight, 10);
+            Assert.Equal(sound + 0.1f, Sound.SoundVolume, 3);
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.DPadLeft, 20);
+            float music = Sound.MusicVolume;
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.DPadRight);
+            Assert.False(GameProgress.share_high_scores);
+            f.Press(Buttons.DPadDown);
+            f.Press(Buttons.DPadRight);
+            f.Press(Buttons.DPadRight);
+            Assert.Equal(2, GameProgress.auto_restart);
+
+            f.Press(Buttons.B);
+            Assert.IsType<MainMenu>(Current);
+            for (int i = 0; i < 100 && !File.Exists(SaveFile); i++)
+                f.Step(1);
+            f.Step(10);
+
+            // The game forgets them when the profile signs out, and loads them back on sign-in.
+            Guide.SignOutForTest(PlayerIndex.One);
+            f.Step(3);
+            GameProgress.Reset();
+            Sound.SoundVolume = 0.5f;
+            SignIn();
+            Assert.Equal(sound + 0.1f, Sound.SoundVolume, 3);
+            Assert.Equal(music, Sound.MusicVolume, 3);
+            Assert.False(GameProgress.share_high_scores);
+            Assert.Equal(2, GameProgress.auto_restart);
+            GameProgress.Reset();
+            Sound.SoundVolume = Sound.MusicVolume = 0.5f;
+        }
+
+        [Fact]
+        public void CreditsShowAndBReturns()
+        {
+            SignIn();
+            float menu = Lit();
+            Choose(3);
+            f.Step(60);
+            Assert.IsType<CreditsMenu>(Current);
+            Assert.NotEqual(menu, Lit());
+            f.Press(Buttons.B);
+            Assert.IsType<MainMenu>(Current);
+        }
+
+        [Fact]
+        public void OtherGamesMovesBetweenPicturesAndBReturns()
+        {
+            SignIn();
+            Choose(2);
+            OtherGamesMenu games = (OtherGamesMenu)Current;
+            f.Press(Buttons.DPadRight);
+            f.Press(Buttons.DPadRight);
+            f.Press(Buttons.DPadLeft);
+            Assert.Equal(1, Field<int>(games, "game"));
+            f.Press(Buttons.DPadLeft);
+            f.Press(Buttons.DPadLeft);
+            Assert.Equal(0, Field<int>(games, "game"));
+            f.Press(Buttons.B);
+            Assert.IsType<MainMenu>(Current);
+        }
+
+        [Fact]
+        public void TrialPlaysOnlyLevelOneAndStaysTrialUntilBought()
+        {
+            SignIn();
+            Menus menus = Game<Menus>("menus");
+            Assert.True(Field<bool>(menus, "wastrial"));
+            GameProgress.done_tutorial = true;
+            GameProgress.medalswon[0] = 1;
+
+            // Level 2 in trial: A opens the upsell screen, A again leaves it.
+            Choose(0);
+            PlayMenu play = (PlayMenu)Current;
+            f.Press(Buttons.DPadRight);
+            f.Press(Buttons.A);
+            Assert.NotNull(Field<Upsell>(play, "upsell"));
+            f.Press(Buttons.A);
+            Assert.Null(Field<Upsell>(play, "upsell"));
+            Assert.Null(Game<Level>("level"));
+            f.Press(Buttons.B);
+
+            // Unlock full game opens the marketplace stand-in, which sells nothing.
+            f.Press(Buttons.DPadUp);
+            Choose(4);
+            Assert.True(Guide.IsTrialMode);
+            Assert.IsType<MainMenu>(Current);
+
+            // A purchase (only a test can make one) brings the full menus back, and level 2 plays.
+            Guide.SetFullGameForTest(true);
+            f.Step(2);
+            Assert.False(Field<bool>(menus, "wastrial"));
+            for (int i = 0; i < 4; i++)
+                f.Press(Buttons.DPadUp);
+            // The play menu is still on level 2.
+            Choose(0);
+            f.Press(Buttons.A);
+            f.Step(2);
+            Assert.NotNull(Game<Level>("level"));
+            GameProgress.Reset();
+        }
+
+        [Fact]
+        public void SignOutShowsTheMessageAndReturnsToTheStartScreen()
+        {
+            SignIn();
+            StringWriter console = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(console);
+            Guide.SignOutForTest(PlayerIndex.One);
+            f.Step(3);
+            Console.SetOut(stdout);
+            Assert.Contains("Returning to the title screen", console.ToString());
+            Assert.IsType<StartMenu>(Current);
+            Assert.Null(Input.player);
+        }
+
+        /// <summary>
+        /// Whether the game has asked its platform to exit (Game1 calls Exit on the menus' Quit).
+        /// </summary>
+        bool Exiting()
+        {
+            object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.Game);
+            FieldInfo exiting = platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool result = (int)exiting.GetValue(platform) > 0;
+            exiting.SetValue(platform, 0);
+            return result;
+        }
+    }
+}
