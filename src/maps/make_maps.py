@@ -148,13 +148,13 @@ def pit_laser(lv, l, levels=ALL, **move):
 def ledges(shaft_l, shaft_r, size, top):
     """(left, right, top) of ledges up a shaft from a floor at 0 to above top, taking turns from
     its right and its left side and overlapping by 8 in the middle, each higher than the last by
-    about 4.5 player widths as the player grows (60 ticks a ledge). The last is on the left."""
+    about 5 player widths as the player grows (90 ticks a ledge). The last is on the left."""
     mid = (shaft_l + shaft_r) / 2
     out = []
     y = 0
     while y > top or len(out) % 2:
-        y -= round(4.5 * size)
-        size *= 2 ** (60 / 700)
+        y -= round(5 * size)
+        size *= 2 ** (90 / 700)
         out.append((mid - 4, shaft_r, y) if len(out) % 2 == 0 else (shaft_l, mid + 4, y))
     return out
 
@@ -242,7 +242,7 @@ def tutorial():
     lv.stick(42, 0)
     lv.door(48, -20, 50, 0)
     lv.checkpoint(54, 0, 2)
-    lv.tile(SOLID, 76, -5, 88, 0)
+    lv.tile(SOLID, 76, -3, 88, 0)
     lv.tile(EMPTY, 100, -6, 150, 0)
     lv.tile(EMPTY, 150, -12, 192, 0)
     lv.view(100, -24, 192, 0)
@@ -256,6 +256,7 @@ def tutorial():
         lv.view(188, top * (i + 1) / 3, 236, top * i / 3)
     lv.view(-112, top - 28, 236, top * 2 / 3)
     lv.checkpoint(194, 0, 3)
+    lv.checkpoint(194, steps[7][2], 5)
     lv.checkpoint(170, top, 8)
     lv.goal(-104, top, 8)
     return lv
