@@ -1,0 +1,37 @@
+using System;
+using System.Threading;
+using Microsoft.Xna.Framework.Audio;
+using Xunit;
+
+namespace GrowingPains.Tests
+{
+    public class SoundTests
+    {
+        /// <summary>
+        /// The banks the build writes hold every cue the game plays, the "Default" category and the
+        /// per-cue "Distance" variable; Laser keeps looping at its resting distance.
+        /// </summary>
+        [Fact]
+        public void EveryCueThatTheGameNamesPlays()
+        {
+            Sound.StaticInit();
+            Sound.SoundVolume = 0.3f;
+            foreach (string name in new[] { "Checkpoint", "Collect", "Death", "DoorOpen", "Explode", "Goal",
+                "Jump", "Land", "MenuCancel", "MenuMove", "MenuSelect", "Grow", "Shrink" })
+                Assert.True(Sound.PlaySound(name).IsPlaying, name);
+            foreach (string name in new[] { "Explode", "Launch", "Spike" })
+                Assert.True(Sound.PlaySound(name, 2.5f).IsPlaying, name);
+
+            Cue laser = Sound.PlaySound("Laser", 1000f);
+            Assert.Equal(1000f, laser.GetVariable("Distance"));
+            Cue move = Sound.PlaySound("MenuMove");
+            for (int i = 0; i < 60; i++)
+            {
+                Sound.Update();
+                Thread.Sleep(16);
+            }
+            Assert.False(move.IsPlaying);
+            Assert.True(laser.IsPlaying);
+        }
+    }
+}
