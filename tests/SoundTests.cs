@@ -1,12 +1,20 @@
-using System;
 using System.Threading;
 using Microsoft.Xna.Framework.Audio;
 using Xunit;
 
 namespace GrowingPains.Tests
 {
+    /// <summary>
+    /// In the running game's collection: Game1 has called Sound.StaticInit, and audio can't come back
+    /// in a process once a game has been disposed.
+    /// </summary>
+    [Collection("Game")]
     public class SoundTests
     {
+        public SoundTests(GameFixture fixture)
+        {
+        }
+
         /// <summary>
         /// The banks the build writes hold every cue the game plays, the "Default" category and the
         /// per-cue "Distance" variable; Laser keeps looping at its resting distance.
@@ -14,8 +22,7 @@ namespace GrowingPains.Tests
         [Fact]
         public void EveryCueThatTheGameNamesPlays()
         {
-            Sound.StaticInit();
-            Sound.SoundVolume = 0.3f;
+            Sound.SoundVolume = Sound.SoundVolume;
             foreach (string name in new[] { "Checkpoint", "Collect", "Death", "DoorOpen", "Explode", "Goal",
                 "Jump", "Land", "MenuCancel", "MenuMove", "MenuSelect", "Grow", "Shrink" })
                 Assert.True(Sound.PlaySound(name).IsPlaying, name);
@@ -32,6 +39,7 @@ namespace GrowingPains.Tests
             }
             Assert.False(move.IsPlaying);
             Assert.True(laser.IsPlaying);
+            laser.Stop(AudioStopOptions.Immediate);
         }
     }
 }
