@@ -27,7 +27,7 @@ CUES = [
 ]
 
 # Distance (in quarter screen widths, as Sound.CalculateDistance gives it) to volume in 1/100 dB:
-# full near the player, quieter further off, silent (-96 dB) from 12 on, so the laser's rest of 1000 is.
+# full near the player, quieter further off, silent (-96 dB) from 12 on, as at the laser's resting 1000.
 DISTANCE_MAX = 1000.0
 CURVE = [(0.0, 0), (2.0, -600), (8.0, -2400), (12.0, -9600), (DISTANCE_MAX, -9600)]
 
@@ -98,7 +98,8 @@ def sound_bank(rpc_off):
     cues_off = wave_names_off + 64
     sounds_off = cues_off + 5 * len(CUES)
     cues, sounds = b"", b""
-    # Each sound names the distance curve; its volume byte is 0 dB, category 0 is "Default".
+    # Every sound (flag 0x02: has an RPC block) names the distance curve; volume 0 dB, category 0
+    # "Default".
     rpc = struct.pack("<HBI", 7, 1, rpc_off)
     for index, (cue, freq, seconds, loop) in enumerate(CUES):
         offset = sounds_off + len(sounds)
