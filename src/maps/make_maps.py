@@ -48,14 +48,17 @@ class Map:
         self.fractal = fractal
         self.scale = U
         self.tree = tree
+        # World to fractal plane: (world + trans) * fractal_scale, as Map.FractalInfo.Transform.
+        self.fractal_scale = 1.0 / 8192
+        self.fractal_trans = (0, 0)
 
     def tile(self, tile, l, t, r, b):
         s = self.scale
         self.tree = paint(self.tree, -HALF, -HALF, 2 * HALF, tile, (l * s, t * s, r * s, b * s))
 
     def data(self):
-        # Version 0, the fractal type and the two fractals at FractalInfo.Init's values.
-        fractal = struct.pack('<6f', 0.123, 0.745, 1.0 / 8192, 0, 0, 0)
+        # Version 0, the fractal type and the two fractals: FractalInfo.Init's constant, no angle.
+        fractal = struct.pack('<6f', 0.123, 0.745, self.fractal_scale, 0, *self.fractal_trans)
         return struct.pack('<ii', 0, self.fractal) + fractal * 2 + bytes(tree_bytes(self.tree, []))
 
 
@@ -102,15 +105,22 @@ class Level(Map):
                  struct.pack('<4i', firerate, firetime, 60, 90), levels)
 
     def view(self, l, t, r, b):
-        self.views.append(struct.pack('<4f', t * U, b * U, l * U, r * U))
+        self.views.append((l, t, r, b))
 
     def room(self, l, t, r, b):
         self.tile(EMPTY, l, t, r, b)
         self.view(l, t, r, b)
 
     def data(self):
+        # The fractals are centred on the views, 64 fractal units a world unit (a 128-width room
+        # spans about one), the Mandelbrot set's body half a unit left of the centre.
+        cx = (min(v[0] for v in self.views) + max(v[2] for v in self.views)) / 2 * U
+        cy = (min(v[1] for v in self.views) + max(v[3] for v in self.views)) / 2 * U
+        self.fractal_scale = 64
+        self.fractal_trans = (-cx - (0.5 / 64 if self.fractal == 0 else 0), -cy)
         return (Map.data(self) + struct.pack('<i', len(self.objects)) + b''.join(self.objects) +
-                struct.pack('<i', len(self.views)) + b''.join(self.views))
+                struct.pack('<i', len(self.views)) +
+                b''.join(struct.pack('<4f', t * U, b * U, l * U, r * U) for l, t, r, b in self.views))
 
 
 def corridor(n):
@@ -302,6 +312,8 @@ def menus(trial):
     menu's labels, one in each of its row bands, in pixels of 1/32, kept off the points the sub
     menus zoom in to (they draw under the map)."""
     mp = Map(0, EMPTY)
+    # PRESS START spans about -2 to 1.5 of the fractal plane.
+    mp.fractal_scale = 1.0 / 600
     mp.scale = 32
     for x, y in pixels('PRESS START', -37, -8):
         mp.tile(SOLID, x, y, x + 1, y + 1)
