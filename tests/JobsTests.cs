@@ -10,74 +10,12 @@ using Xunit;
 
 namespace GrowingPains.Tests
 {
-    /// <summary>
-    /// Each job of the game from its start screen, played through the running Game1 with the pad
-    /// stand-in. Every test begins at the start screen, signed out, in trial mode.
-    /// </summary>
     [Collection("Game")]
-    public class JobsTests
+    public class JobsTests : JobsTestBase
     {
-        readonly GameFixture f;
-
         public JobsTests(GameFixture fixture)
+            : base(fixture)
         {
-            f = fixture;
-            f.Pad.Held = 0;
-            Guide.SetFullGameForTest(false);
-            foreach (SignedInGamer gamer in Gamer.SignedInGamers)
-                Guide.SignOutForTest(gamer.PlayerIndex);
-            // The game sees the profile go and returns to the start screen once its message is done.
-            for (int i = 0; i < 200 && !(Current is StartMenu && Game<Level>("level") == null && Game<object>("circlestate").ToString() == "Inactive"); i++)
-                f.Step(1);
-            Assert.IsType<StartMenu>(Current);
-            if (File.Exists(SaveFile))
-                File.Delete(SaveFile);
-        }
-
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        T Game<T>(string name)
-        {
-            return Field<T>(f.Game, name);
-        }
-
-        Menu Current { get { return Field<Menu>(Game<Menus>("menus"), "currentmenu"); } }
-
-        string SaveFile { get { return Path.Combine(f.SaveDir, "GrowingPains", "GrowingPains.sav"); } }
-
-        void SignIn()
-        {
-            f.Press(Buttons.Start);
-            f.Step(5);
-            Assert.IsType<MainMenu>(Current);
-        }
-
-        /// <summary>
-        /// From the main menu's first row, moves the bar down to the row and presses A.
-        /// </summary>
-        void Choose(int row)
-        {
-            for (int i = 0; i < row; i++)
-                f.Press(Buttons.DPadDown);
-            f.Press(Buttons.A);
-        }
-
-        /// <summary>
-        /// Share of the back buffer's pixels that are not black.
-        /// </summary>
-        float Lit()
-        {
-            GraphicsDevice device = f.Game.GraphicsDevice;
-            Color[] pixels = new Color[device.PresentationParameters.BackBufferWidth * device.PresentationParameters.BackBufferHeight];
-            device.GetBackBufferData(pixels);
-            int lit = 0;
-            foreach (Color c in pixels)
-                if (c.R + c.G + c.B > 30)
-                    lit++;
-            return (float)lit / pixels.Length;
         }
 
         [Fact]
@@ -352,18 +290,6 @@ namespace GrowingPains.Tests
             Assert.Contains("Returning to the title screen", console.ToString());
             Assert.IsType<StartMenu>(Current);
             Assert.Null(Input.player);
-        }
-
-        /// <summary>
-        /// Whether the game has asked its platform to exit (Game1 calls Exit on the menus' Quit).
-        /// </summary>
-        bool Exiting()
-        {
-            object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.Game);
-            FieldInfo exiting = platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance);
-            bool result = (int)exiting.GetValue(platform) > 0;
-            exiting.SetValue(platform, 0);
-            return result;
         }
     }
 }
