@@ -44,7 +44,7 @@ namespace GrowingPains.Tests
             return Field<T>(f.Game, name);
         }
 
-        protected Menu Current { get { return Field<Menu>(Game<Menus>("menus"), "currentmenu"); } }
+        internal Menu Current { get { return Field<Menu>(Game<Menus>("menus"), "currentmenu"); } }
 
         protected string SaveFile { get { return Path.Combine(f.SaveDir, "GrowingPains", "GrowingPains.sav"); } }
 
