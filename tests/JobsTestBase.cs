@@ -66,6 +66,32 @@ namespace GrowingPains.Tests
         }
 
         /// <summary>
+        /// Plays a route of "frame:buttons" pairs, each holding its buttons from that frame (counted
+        /// from this call) to the next pair's: A, B, X, Y, S (Start), &lt; &gt; ^ v (D-pad), l r (LT,
+        /// RT), q e (LB, RB), - (none). Ends after the last pair's frame.
+        /// </summary>
+        protected void Play(string route)
+        {
+            string keys = "ABXYS<>^vlrqe";
+            Buttons[] buttons = { Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Start, Buttons.DPadLeft,
+                Buttons.DPadRight, Buttons.DPadUp, Buttons.DPadDown, Buttons.LeftTrigger, Buttons.RightTrigger,
+                Buttons.LeftShoulder, Buttons.RightShoulder };
+            int frame = 0;
+            foreach (string pair in route.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = pair.Split(':');
+                f.Step(int.Parse(parts[0]) - frame);
+                frame = int.Parse(parts[0]);
+                f.Pad.Held = 0;
+                foreach (char key in parts[1])
+                    if (key != '-')
+                        f.Pad.Held |= buttons[keys.IndexOf(key)];
+            }
+            f.Step(1);
+            f.Pad.Held = 0;
+        }
+
+        /// <summary>
         /// Share of the back buffer's pixels that are not black.
         /// </summary>
         protected float Lit()
