@@ -3,6 +3,7 @@
 // arrows = D-pad, Z = A, X = B, C = X, V = Y, Enter = Start, Q/E = shoulders, 1/3 = triggers.
 // Tests press it from code through Held.
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -36,6 +37,9 @@ namespace GrowingPains
 
         int device = -1;
         IntPtr joystick;
+        // Keys that went down since the last update, so a tap shorter than a slow frame still
+        // presses its button for one update.
+        readonly List<Keys> tapped = new List<Keys>();
 
         /// <summary>
         /// Buttons held from code (tests), on top of the keyboard. LeftTrigger and RightTrigger pull
@@ -52,6 +56,7 @@ namespace GrowingPains
         {
             device = SDL_JoystickAttachVirtual(1, 6, buttons.Length, 0);
             joystick = SDL_JoystickOpen(device);
+            Game.Window.KeyDown += (sender, e) => tapped.Add(e.Key);
             base.Initialize();
         }
 
@@ -61,13 +66,14 @@ namespace GrowingPains
             Buttons down = Held;
             for (int i = 0; i < buttons.Length; i++)
             {
-                if (keys[i] != Keys.None && keyboard.IsKeyDown(keys[i]))
+                if (keys[i] != Keys.None && (keyboard.IsKeyDown(keys[i]) || tapped.Contains(keys[i])))
                     down |= buttons[i];
             }
-            if (keyboard.IsKeyDown(Keys.D1))
+            if (keyboard.IsKeyDown(Keys.D1) || tapped.Contains(Keys.D1))
                 down |= Buttons.LeftTrigger;
-            if (keyboard.IsKeyDown(Keys.D3))
+            if (keyboard.IsKeyDown(Keys.D3) || tapped.Contains(Keys.D3))
                 down |= Buttons.RightTrigger;
+            tapped.Clear();
 
             for (int i = 0; i < buttons.Length; i++)
                 SDL_JoystickSetVirtualButton(joystick, i, (byte)((down & buttons[i]) != 0 ? 1 : 0));
