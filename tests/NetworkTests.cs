@@ -17,15 +17,14 @@ namespace GrowingPains.Tests
     [Collection("Game")]
     public class NetworkTests : IDisposable
     {
-        readonly string netdir = Path.Combine(Path.GetTempPath(), "growingpains-net-" + Guid.NewGuid().ToString("N"));
         readonly PlayerIndex? player = Input.player;
         readonly List<SignedInGamer> signedin = new List<SignedInGamer>(Gamer.SignedInGamers);
         readonly string gamertag = Environment.GetEnvironmentVariable("GROWINGPAINS_GAMERTAG");
 
         public NetworkTests(GameFixture fixture)
         {
-            // Sessions of copies running on this machine are not seen from here.
-            Environment.SetEnvironmentVariable("GROWINGPAINS_NET_DIR", netdir);
+            // Sessions of copies running on this machine are not seen from here; the fixture deletes the folder.
+            Environment.SetEnvironmentVariable("GROWINGPAINS_NET_DIR", Path.Combine(fixture.SaveDir, "sessions"));
             SignIn("Me");
             Input.SetPlayer(PlayerIndex.One);
             GameProgress.share_high_scores = true;
@@ -42,7 +41,6 @@ namespace GrowingPains.Tests
             Gamer.signedin.AddRange(signedin);
             Environment.SetEnvironmentVariable("GROWINGPAINS_GAMERTAG", gamertag);
             LevelTimes.Reset();
-            Directory.Delete(netdir, true);
         }
 
         static void SignIn(string gamertag)
