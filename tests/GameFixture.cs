@@ -25,6 +25,8 @@ namespace GrowingPains.Tests
         {
             SaveDir = Path.Combine(Path.GetTempPath(), "growingpains-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("GROWINGPAINS_SAVE_DIR", SaveDir);
+            // Sessions of copies running on this machine are not seen from here.
+            Environment.SetEnvironmentVariable("GROWINGPAINS_NET_DIR", Path.Combine(SaveDir, "sessions"));
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             Game = new Game1();
             Pad = new KeyboardPad(Game);

@@ -23,8 +23,6 @@ namespace GrowingPains.Tests
 
         public NetworkTests(GameFixture fixture)
         {
-            // Sessions of copies running on this machine are not seen from here; the fixture deletes the folder.
-            Environment.SetEnvironmentVariable("GROWINGPAINS_NET_DIR", Path.Combine(fixture.SaveDir, "sessions"));
             SignIn("Me");
             Input.SetPlayer(PlayerIndex.One);
             GameProgress.share_high_scores = true;
