@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using Microsoft.Xna.Framework.Net;
 using Xunit;
 
 namespace GrowingPains.Tests
@@ -290,6 +293,82 @@ namespace GrowingPains.Tests
             Assert.Contains("Returning to the title screen", console.ToString());
             Assert.IsType<StartMenu>(Current);
             Assert.Null(Input.player);
+        }
+
+        [Fact]
+        public void HighScoresAreSharedWithAnotherCopy()
+        {
+            // This copy, from its start, holds a time and hosts a session while sharing is on.
+            SignIn();
+            string me = Input.GetGamer().Gamertag;
+            LevelTimes.New(0, Difficulty.Easy, new LevelTimes.Entry(me, TimeSpan.FromSeconds(12), null));
+            LevelTimes.FoldInNewEntries();
+
+            // The other copy, played through the replacement under its own gamertag, finds and joins it.
+            List<SignedInGamer> signedin = new List<SignedInGamer>(Gamer.SignedInGamers);
+            string gamertag = Environment.GetEnvironmentVariable("GROWINGPAINS_GAMERTAG");
+            Environment.SetEnvironmentVariable("GROWINGPAINS_GAMERTAG", "Other");
+            Gamer.signedin.Clear();
+            Guide.ShowSignIn(1, false);
+            // This copy's first session is given up at once for a look round; the next one stays open.
+            f.Step(30);
+            AvailableNetworkSession found = null;
+            for (int i = 0; i < 100 && found == null; i++)
+            {
+                f.Step(1);
+                using (AvailableNetworkSessionCollection sessions = NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.PlayerMatch, 1, null, null, null)))
+                    found = sessions.FirstOrDefault(s => s.HostGamertag == me);
+            }
+            IAsyncResult join = NetworkSession.BeginJoin(found, null, null);
+            Gamer.signedin.Clear();
+            Gamer.signedin.AddRange(signedin);
+            Environment.SetEnvironmentVariable("GROWINGPAINS_GAMERTAG", gamertag);
+
+            for (int i = 0; i < 100 && !join.IsCompleted; i++)
+                f.Step(1);
+            List<string> received = new List<string>();
+            using (NetworkSession other = NetworkSession.EndJoin(join))
+            {
+                PacketWriter writer = new PacketWriter();
+                writer.Write((byte)0);
+                writer.Write((byte)Difficulty.Easy);
+                new LevelTimes.Entry("Other", TimeSpan.FromSeconds(9), null).Save(writer);
+                writer.Write((byte)255);
+                other.LocalGamers[0].SendData(writer, SendDataOptions.ReliableInOrder, other.RemoteGamers[0]);
+                PacketReader reader = new PacketReader();
+                for (int i = 0; i < 300 && other.AllGamers.Count > 1; i++)
+                {
+                    f.Step(1);
+                    other.Update();
+                    while (other.LocalGamers[0].IsDataAvailable)
+                    {
+                        NetworkGamer sender;
+                        other.LocalGamers[0].ReceiveData(reader, out sender);
+                        while (reader.Position < reader.Length)
+                        {
+                            if (reader.ReadByte() == 255)
+                            {
+                                other.LocalGamers[0].IsReady = true;
+                                continue;
+                            }
+                            reader.ReadByte();
+                            received.Add(new LevelTimes.Entry(reader).gamertag);
+                        }
+                    }
+                }
+                Assert.Single(other.AllGamers);
+            }
+            Assert.Equal(new[] { me }, received);
+
+            // The menus fold new entries in every 4096 ticks, and save when one came.
+            Global.ticker = (Global.ticker / 4096 + 1) * 4096 - 2;
+            f.Step(3);
+            for (int i = 0; i < 100 && !File.Exists(SaveFile); i++)
+                f.Step(1);
+            f.Step(10);
+            Assert.Equal(0, LevelTimes.Find(0, Difficulty.Easy, LevelTimes.Filter.Everyone, "Other"));
+            Assert.Contains("Other", System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(SaveFile)));
+            LevelTimes.Reset();
         }
     }
 }
