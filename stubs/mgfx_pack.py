@@ -121,4 +121,5 @@ def main():
                 f.write(pack(os.path.join(src, file), name))
 
 
-main()
+if __name__ == "__main__":
+    main()

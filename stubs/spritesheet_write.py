@@ -7,6 +7,8 @@ Usage (from src/): python3 ../stubs/spritesheet_write.py Content/gfx <outdir>  (
 the sheets' source folder, is unused)."""
 import os, struct, sys
 
+from mgfx_pack import string  # .NET BinaryWriter's string
+
 CLEAR = (0, 0, 0, 0)
 WHITE = (255, 255, 255, 255)
 
@@ -33,15 +35,6 @@ SHEETS = {
     "counter/counter": [("counter00", disc((96, 96, 96, 255), 32)),   # not reached
                         ("counter01", disc(WHITE, 32))],              # reached
 }
-
-
-def string(s):
-    data = s.encode("utf-8")
-    n, out = len(data), b""
-    while n >= 0x80:
-        out += bytes([n & 0x7F | 0x80])
-        n >>= 7
-    return out + bytes([n]) + data
 
 
 def sheet_xnb(frames):
