@@ -3,8 +3,7 @@
 # by side into one texture and writes the sheet's .xnb in the layout SpriteSheetRuntime.cs reads.
 """Frames are plain placeholders made here: numbers are tally bars, coins and counters plain discs.
 
-Usage (from src/): python3 ../stubs/spritesheet_write.py Content/gfx <outdir>  (the first argument,
-the sheets' source folder, is unused)."""
+Usage (from src/): python3 ../stubs/spritesheet_write.py <outdir>"""
 import os, struct, sys
 
 from mgfx_pack import string  # .NET BinaryWriter's string
@@ -60,7 +59,7 @@ def sheet_xnb(frames):
 
 
 def main():
-    outdir = sys.argv[2]
+    outdir = sys.argv[1]
     for path, frames in SHEETS.items():
         os.makedirs(os.path.dirname(os.path.join(outdir, path)), exist_ok=True)
         with open(os.path.join(outdir, path + ".xnb"), "wb") as f:

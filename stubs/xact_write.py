@@ -1,6 +1,6 @@
 # Replacement for the XACT authoring tool: writes sfx.xgs, Wave Bank.xwb and Sound Bank.xsb, in the
 # layout MonoGame's AudioEngine, WaveBank and SoundBank read, from the cue list below and plain tones.
-# Run from src/: python3 ../stubs/xact_write.py Content/sfx <outdir>  (the first argument is unused).
+# Run from src/: python3 ../stubs/xact_write.py <outdir>
 import math, os, struct, sys
 
 RATE = 22050
@@ -123,7 +123,7 @@ def sound_bank(rpc_off):
 
 
 def main():
-    out = sys.argv[2]
+    out = sys.argv[1]
     os.makedirs(out, exist_ok=True)
     settings, rpc_off = global_settings()
     files = {
@@ -136,4 +136,5 @@ def main():
             f.write(data)
 
 
-main()
+if __name__ == "__main__":
+    main()
