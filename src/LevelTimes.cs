@@ -328,8 +328,11 @@ namespace GrowingPains
       if (level >= 9)
         return;
       
-      int diff = Global.DifficultyToValue(difficulty);
-      levels[level, diff].New(newentry);
+      lock (leveltimeslock)
+      {
+        int diff = Global.DifficultyToValue(difficulty);
+        levels[level, diff].New(newentry);
+      }
     }
       
     public static bool FoldInNewEntries()
