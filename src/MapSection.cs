@@ -195,24 +195,28 @@ namespace GrowingPains
 			int blsum = blempty+blsolid;
 			int brsum = bremtpy+brsolid;
 
-			int scale = Math.Max( Math.Max(tlsum,trsum), Math.Max(blsum,brsum) );
-			tlempty = tlempty*scale/tlsum;
-			tlsolid = tlsolid*scale/tlsum;
-			tremtpy = tremtpy*scale/trsum;
-			trsolid = trsolid*scale/trsum;
-			blempty = blempty*scale/blsum;
-			blsolid = blsolid*scale/blsum;
-			bremtpy = bremtpy*scale/brsum;
-			brsolid = brsolid*scale/brsum;
+			// Counts reach 65536 and their sums twice that, so the products are taken in long.
+			long scale = Math.Max( Math.Max(tlsum,trsum), Math.Max(blsum,brsum) );
+			tlempty = (int)(tlempty*scale/tlsum);
+			tlsolid = (int)(tlsolid*scale/tlsum);
+			tremtpy = (int)(tremtpy*scale/trsum);
+			trsolid = (int)(trsolid*scale/trsum);
+			blempty = (int)(blempty*scale/blsum);
+			blsolid = (int)(blsolid*scale/blsum);
+			bremtpy = (int)(bremtpy*scale/brsum);
+			brsolid = (int)(brsolid*scale/brsum);
 
 			empty = tlempty + tremtpy + blempty + bremtpy;
 			solid = tlsolid + trsolid + blsolid + brsolid;
 
-			// Only ever marks mostly solid, never back to mostly empty, so a mostly solid node
-			// stays that way while its children are unchanged. Ties count as mostly empty.
+			// Ties count as mostly empty.
 			if( empty < solid )
 			{
 				tile = Tile.SplitMostSolid;
+			}
+			else
+			{
+				tile = Tile.SplitMostEmpty;
 			}
 
 			// Dividing both counts by 16 keeps their ratio and keeps the sums in parent nodes from

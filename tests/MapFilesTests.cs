@@ -78,5 +78,31 @@ namespace GrowingPains.Tests
                 Assert.True(Solid(map, 0, 0, U, U / 8));
             }
         }
+
+        /// <summary>
+        /// FindAllMostSplits, which Map.Load runs, marks each split by what most of its area holds:
+        /// a mostly solid split painted mostly empty turns back, and splits eight levels deep
+        /// (counts up to 65536) are weighed right.
+        /// </summary>
+        [Fact]
+        public void SplitsAreMarkedByWhatMostOfTheirAreaHolds()
+        {
+            var root = new MapSection(new Rect(0, 1024, 0, 1024), MapSection.Tile.Solid);
+            root.SetTile(MapSection.Tile.Empty, new Rect(0, 512, 0, 512));
+            root.FindAllMostSplits(root);
+            Assert.Equal(MapSection.Tile.SplitMostSolid, Field<MapSection.Tile>(root, "tile"));
+            root.SetTile(MapSection.Tile.Empty, new Rect(0, 512, 512, 1024));
+            root.SetTile(MapSection.Tile.Empty, new Rect(512, 1024, 0, 512));
+            root.FindAllMostSplits(root);
+            Assert.Equal(MapSection.Tile.SplitMostEmpty, Field<MapSection.Tile>(root, "tile"));
+
+            // One 2 x 2 cell in each 4 x 4 solid over the three empty quarters: 3 to 1 empty.
+            for (int x = 0; x < 1024; x += 4)
+                for (int y = 0; y < 1024; y += 4)
+                    if (x < 512 || y < 512)
+                        root.SetTile(MapSection.Tile.Solid, new Rect(y, y + 2, x, x + 2));
+            root.FindAllMostSplits(root);
+            Assert.Equal(MapSection.Tile.SplitMostEmpty, Field<MapSection.Tile>(root, "tile"));
+        }
     }
 }
