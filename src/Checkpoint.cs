@@ -107,7 +107,7 @@ namespace GrowingPains
                 else
                 {
                     float g = highlight / (float)HIGHLIGHT_DOWN;
-                    c = new Color(g, 1 - g, 1 - g);
+                    c = new Color(1, 1 - g, 1 - g);
                 }
             }
             

@@ -81,6 +81,16 @@ namespace GrowingPains.Tests
             Assert.Equal(Global.ScaleToScreen(24) / player.Scale.X, map.Scale, 0.05f * map.Scale);
             Assert.True(Field<TimeSpan>(level, "leveltime") > time);
 
+            // By now the checkpoint's flash has faded back to white, and the blobs of each glow
+            // stick fell roughly down (a gravity angle of 2.5 to 3.5).
+            Checkpoint.Reset();
+            objects.FindNextCheckpoint(0, true).Draw(map);
+            var verts = (VertexPositionColorTexture[])typeof(Checkpoint).GetField("verts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(Color.White, verts[0].Color);
+            var blobs = (GlowBlob[])typeof(GlowBlob).GetField("bloblist", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var gravities = Array.ConvertAll(blobs, b => Field<Vector2>(b, "gravity"));
+            Assert.Equal(20, Array.FindAll(gravities, g => g.Y > 0.008f).Length);
+
             // Running on into the mine kills the player; A retries from the checkpoint.
             Play("0:> 90:>");
             Assert.True(player.Dead);
