@@ -121,6 +121,10 @@ namespace GrowingPains
         }
 
         private void Init() {
+            // A restart makes a new batch, so the old one is released.
+            if (batch != null) {
+                batch.Dispose();
+            }
             batch = new SpriteBatch(Global.graphics.GraphicsDevice);
 
             leveltime = TimeSpan.Zero;

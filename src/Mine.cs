@@ -135,8 +135,8 @@ namespace GrowingPains
         public void Fire(Vector2 pos, Vector2 vector, int time)
         {
             // Setting oldpos here keeps the first tick's kill velocity from being taken from a
-            // stale position.
-            oldpos = pos;
+            // stale position. pos is the centre, oldpos a top-left corner like the field pos.
+            oldpos = pos - scale / 2;
             Fire(pos, vector);
             timer = time;
         }

@@ -387,7 +387,7 @@ namespace GrowingPains
             TextMan.DrawDropText(ContentStore.gamefont, batch, msg, pos, Color.White, 0.3f, TextMan.DrawFlags.HorRight);
             if (networkerror != null)
             {
-                pos = new Vector2(Global.screenHeight * 0.10f, Global.screenHeight*0.2f);
+                pos = new Vector2(Global.screenWidth * 0.10f, Global.screenHeight*0.2f);
                 TextMan.DrawDropText(ContentStore.gamefont, batch, networkerror, pos, Color.White, 0.2f, TextMan.DrawFlags.None);
             }
             batch.End();

@@ -372,7 +372,6 @@ namespace GrowingPains
 
                     case ObjectType.Checkpoint:
                         obj = new Checkpoint(reader, player);
-                        chkpt_count++;
                         break;
 
                     case ObjectType.Mine: obj = new Mine(reader, map, this, player); break;
@@ -388,6 +387,8 @@ namespace GrowingPains
                 if ((obj.LevelAppear & difficulty) != 0)
                 {
                     objects.Add(obj);
+                    if (objecttype == ObjectType.Checkpoint)
+                        chkpt_count++;
                 }
             }
 
@@ -402,8 +403,7 @@ namespace GrowingPains
                 }
             }
 
-            // The total counts every checkpoint in the file, including ones filtered out by
-            // difficulty.
+            // The total counts the checkpoints kept for this difficulty.
             Counters.SetTotal(chkpt_count);
             GlowBlob.StaticReInit();
         }

@@ -182,6 +182,13 @@ namespace GrowingPains
 			}
 
 
+			// The frames of the player before this one are released.
+			if (prerenders != null) {
+				for (int i = 0; i < prerenders.Length; i++) {
+					prerenders[i].Dispose();
+				}
+			}
+
 			// 128 frames are baked into textures for DrawAt. The first half runs the hair at
 			// accelerating speed and the second half lets it settle, so they show the motion while
 			// moving and while stopping.

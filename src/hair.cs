@@ -102,8 +102,9 @@ namespace GrowingPains
 			}
 
 			// ... and then add a bit of X
-			float diff2 = -MathHelper.PiOver2-angle;
-			// Any horizontal push, either direction, bends the hair towards -Pi/2.
+			float diff2 = MathHelper.WrapAngle(-MathHelper.PiOver2-angle);
+			// Any horizontal push, either direction, bends the hair towards -Pi/2, the short way
+			// round.
 			angle += diff2*Math.Abs(vector.X)*PUSH_FACTOR;
 
 			// Gravitate towards home angle
