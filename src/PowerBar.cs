@@ -13,16 +13,24 @@ namespace GrowingPains {
         private const int BAR_HEIGHT = 64;
 
 
-        private VertexBuffer vertices;
-        private IndexBuffer indices;
-        private RenderTarget2D rendertarg;
-        private SpriteBatch batch;
+        private static VertexBuffer vertices;
+        private static IndexBuffer indices;
+        private static RenderTarget2D rendertarg;
+        private static SpriteBatch batch;
 
         private float scale;
         private float targetscale;
 
         
         public PowerBar() {
+            // Each new player makes a new bar, so the bar of the player before is released.
+            if (vertices != null) {
+                vertices.Dispose();
+                indices.Dispose();
+                rendertarg.Dispose();
+                batch.Dispose();
+            }
+
             // There are 3 rings of 64 blobs, each a quad of 4 vertices and 6 indices; indices go
             // up to 767, which fits in a short.
             VertexPositionNormalTexture[] verts = new VertexPositionNormalTexture[3*BLOB_COUNT*4];
