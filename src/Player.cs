@@ -237,9 +237,9 @@ namespace GrowingPains
 				return;
 			}
 
-			// Jitter is in [-0.02, 0.02); the constants are reused only as magnitudes here.
-			xpos += Global.RndFloat(PLAYER_DECEL) - PLAYER_GRAVITY;
-			ypos += Global.RndFloat(PLAYER_DECEL) - PLAYER_GRAVITY;
+			// Jitter is in [-0.02, 0.02).
+			xpos += Global.RndFloat(0.04f) - 0.02f;
+			ypos += Global.RndFloat(0.04f) - 0.02f;
 
 			// The hair angle blends across the grid from -45 degrees at top left to 45 at top
 			// right and -135 at bottom left, plus or minus 0.05 rad of noise.
@@ -512,7 +512,7 @@ namespace GrowingPains
 			// The squash vector relaxes by 5% per frame toward 1, and is then pulled by the
 			// inverse of the current scale so the accumulated scale springs back to 1.
 			vector = (vector - Vector2.One) * 0.95f + Vector2.One;
-			vector = vector * ((Vector2.One / scale - Vector2.One) * PLAYER_GRAVITY + Vector2.One);
+			vector = vector * ((Vector2.One / scale - Vector2.One) * 0.02f + Vector2.One);
 			scale = scale * vector;
 		}
 

@@ -171,10 +171,10 @@ namespace GrowingPains
 
             Vector2 pos = new Vector2(Global.screenWidth * 0.15f, Global.screenHeight * 0.8f);
             TextMan.DrawText(ContentStore.controller_buttons, batch, "&", pos, Color.White, 0.0f, 0.75f, TextMan.DrawFlags.VerCentreObj);
-            TextMan.DrawDropText(ContentStore.gamefont, batch, " - " + TextMan.GetText("UPSELL_UNLOCK"), pos, Color.White, FADE_ANGLE, TextMan.DrawFlags.VerCentre);
+            TextMan.DrawDropText(ContentStore.gamefont, batch, " - " + TextMan.GetText("UPSELL_UNLOCK"), pos, Color.White, 0.3f, TextMan.DrawFlags.VerCentre);
             pos = new Vector2(Global.screenWidth * 0.85f, Global.screenHeight * 0.8f);
             TextMan.DrawText(ContentStore.controller_buttons, batch, "'", pos, Color.White, 0.0f, 0.75f, TextMan.DrawFlags.VerCentre);
-            TextMan.DrawDropText(ContentStore.gamefont, batch, TextMan.GetText("UPSELL_CONTINUE") + " - ", pos, Color.White, FADE_ANGLE, TextMan.DrawFlags.VerCentreObj);
+            TextMan.DrawDropText(ContentStore.gamefont, batch, TextMan.GetText("UPSELL_CONTINUE") + " - ", pos, Color.White, 0.3f, TextMan.DrawFlags.VerCentreObj);
 
             batch.End();
         }

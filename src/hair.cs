@@ -48,9 +48,7 @@ namespace GrowingPains
 			// Make hair colour
 			float hue = Colors.PLAYER_HUE + Global.RndFloat(0.2f)-0.1f;
 			float sat = Colors.PLAYER_SAT + Global.RndFloat(0.5f)-0.25f;
-			// PUSH_FACTOR doubles as the value spread here: 0.4 wide minus 0.2 gives a brightness
-			// offset in [-0.2, 0.2).
-			float val = Colors.PLAYER_VAL + Global.RndFloat(PUSH_FACTOR)-0.2f;
+			float val = Colors.PLAYER_VAL + Global.RndFloat(0.4f)-0.2f;
 			
 			Color col = Colors.HSVtoColor(hue,sat,val);
 
@@ -58,7 +56,7 @@ namespace GrowingPains
 
 			verts[voffset+0]=new VertexPositionColor(new Vector3(0   ,-4  ,id), col);
 			// The triangle is a spike from y=-4 to a 0.8-wide base at y=0.5, scaled later by Draw.
-			verts[voffset+1]=new VertexPositionColor(new Vector3(PUSH_FACTOR  , 0.5f,id), col);
+			verts[voffset+1]=new VertexPositionColor(new Vector3( 0.4f, 0.5f,id), col);
 			verts[voffset+2]=new VertexPositionColor(new Vector3(-0.4f, 0.5f,id), col);
 
 			// Set triangle
