@@ -58,7 +58,7 @@ namespace GrowingPains
 
                     for (int j = 0; j < segs; j++)
                     {
-                        float angle = 2 * (float)Math.PI * j / segs;
+                        float angle = MathHelper.TwoPi * j / segs;
                         Vector2 ofs = Global.AngleDistToVector(angle, 0.5f);
                         vertices[vi + j] = new VertexPositionColor(new Vector3(ofs, i), Color.White);
                         indices[ii + j * 3 + 0] = (short)(vi + j);

@@ -70,7 +70,7 @@ namespace GrowingPains
         /// </summary>
         static float CounterAngle(int i)
         {
-            return i * 6.2831853f / total;
+            return i * MathHelper.TwoPi / total;
         }
     }
 }

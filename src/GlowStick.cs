@@ -93,13 +93,13 @@ namespace GrowingPains
         {
             // Five blobs spaced evenly 72 degrees apart, starting at a random angle.
             int count = 5;
-            float startangle = Global.RndFloat((float)Math.PI * 2);
+            float startangle = Global.RndFloat(MathHelper.TwoPi);
             float dist = 2.5f + Global.RndFloat();
 
-            float hue = Global.RndFloat((float)Math.PI * 2);
+            float hue = Global.RndFloat(MathHelper.TwoPi);
             for (int i = 0; i < count; i++)
             {
-                float ang = startangle + i * (float)Math.PI * 2 / count;
+                float ang = startangle + i * MathHelper.TwoPi / count;
                 Vector2 vector = Global.AngleDistToVector(ang, 0.5f);
                 // All blobs from one stick share the same hue and gravity angle (2.5-3.5, roughly down).
                 GlowBlob.New(Centre, scale / 4f, vector, dist, hue);

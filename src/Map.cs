@@ -227,7 +227,7 @@ namespace GrowingPains
         fx.Parameters["View"].SetValue(GetView());
         // Ticker modulo 1024 gives one full cycle every 1024 ticks; each factor then swings
         // between -1 and 3.
-        float angle = 2*(float)Math.PI * ((Global.ticker & 1023) / 1024.0f);
+        float angle = MathHelper.TwoPi * ((Global.ticker & 1023) / 1024.0f);
         float x = (float)Math.Sin(angle);
         float y = (float)Math.Cos(angle);
         Vector2 factor = new Vector2(1 + 2*x, 1 + 2*y);

@@ -54,7 +54,7 @@ namespace GrowingPains
             {
                 // The rim is built as a fan of 16 triangles (rim n, rim n+1, centre). The centre
                 // vertex is number 16.
-                var angle = n * 2 * (float)Math.PI / CIRCLE_SEGS;
+                var angle = n * MathHelper.TwoPi / CIRCLE_SEGS;
                 var pos = Global.AngleDistToVector(angle, 0.5f);
                 // Lightness runs from 0 to 1 with sin(angle), so the two sides of the core shade
                 // differently.

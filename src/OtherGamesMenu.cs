@@ -64,9 +64,9 @@ namespace GrowingPains
             // draw left and right arrows:
             var arrow = ContentStore.arrow;
             if (game > 0)
-                DrawTex(map, new Vector2(-768f, 320f), 0.7f, (float)Math.PI * -0.5f, arrow, null, Color.White, TextMan.DrawFlags.HorCentre);
+                DrawTex(map, new Vector2(-768f, 320f), 0.7f, -MathHelper.PiOver2, arrow, null, Color.White, TextMan.DrawFlags.HorCentre);
             if (game < ContentStore.othergames.Length - 1)
-                DrawTex(map, new Vector2(768f, 320f), 0.7f, (float)Math.PI * 0.5f, arrow, null, Color.White, TextMan.DrawFlags.HorCentre);
+                DrawTex(map, new Vector2(768f, 320f), 0.7f, MathHelper.PiOver2, arrow, null, Color.White, TextMan.DrawFlags.HorCentre);
 
             batch.End();
 

@@ -24,7 +24,7 @@ namespace GrowingPains
         /// <summary>
         /// Kept below pi/2 so that Tan stays finite.
         /// </summary>
-        const float MAX_ANGLE = (float)Math.PI / 2 - 0.3f;
+        const float MAX_ANGLE = MathHelper.PiOver2 - 0.3f;
 
         static Instances<VertexPositionColor> instances;
 
@@ -50,7 +50,7 @@ namespace GrowingPains
 
                 for (int j = 0; j < segs; j++)
                 {
-                    float angle = 2 * (float)Math.PI * j / segs;
+                    float angle = MathHelper.TwoPi * j / segs;
                     Vector2 ofs = Global.AngleDistToVector(angle, 0.5f);
                     vertices[vi + j] = new VertexPositionColor(new Vector3(ofs, i), col);
 

@@ -35,7 +35,7 @@ namespace GrowingPains
             public Screen(float posangle)
             {
                 this.posangle = posangle;
-                angle = Global.RndFloat((float)(2 * Math.PI));
+                angle = Global.RndFloat(MathHelper.TwoPi);
                 NewScreen();
             }
 
