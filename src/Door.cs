@@ -36,13 +36,13 @@ namespace GrowingPains
 
         public static void StaticInit()
         {
-            VertexPosition[] vertices = new VertexPosition[DOOR_COUNT * 4];
-            short[] indices = new short[DOOR_COUNT * 6];
+            VertexPosition[] vertices = new VertexPosition[DOOR_COUNT * VERTEX_COUNT];
+            short[] indices = new short[DOOR_COUNT * INDEX_COUNT];
 
             for (int i = 0; i < DOOR_COUNT; i++)
             {
-                int vi = i * 4;
-                int ii = i * 6;
+                int vi = i * VERTEX_COUNT;
+                int ii = i * INDEX_COUNT;
 
                 vertices[vi] = new VertexPosition(new Vector3(-0.5f, -0.5f, i));
                 vertices[vi + 1] = new VertexPosition(new Vector3(0.5f, -0.5f, i));

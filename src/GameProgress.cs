@@ -40,7 +40,7 @@ namespace GrowingPains
 
         public static void Reset()
         {
-            medalswon = new int[9];
+            medalswon = new int[LevelStore.LEVEL_COUNT];
 
             done_tutorial = false;
             share_high_scores = true;
@@ -166,7 +166,7 @@ namespace GrowingPains
 
             writer.Write(done_tutorial);
 
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < LevelStore.LEVEL_COUNT; i++)
                 writer.Write(medalswon[i]);
 
             writer.Write(Sound.SoundVolume);
@@ -233,7 +233,7 @@ namespace GrowingPains
 
             done_tutorial = reader.ReadBoolean();
 
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < LevelStore.LEVEL_COUNT; i++)
                 medalswon[i] = reader.ReadInt32();
 
             Sound.SoundVolume = reader.ReadSingle();

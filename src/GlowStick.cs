@@ -26,13 +26,13 @@ namespace GrowingPains
 
         public static void StaticInit()
         {
-            VertexPosition[] vertices = new VertexPosition[GLOWSTICK_COUNT * 4];
-            short[] indices = new short[GLOWSTICK_COUNT * 6];
+            VertexPosition[] vertices = new VertexPosition[GLOWSTICK_COUNT * VERTEX_COUNT];
+            short[] indices = new short[GLOWSTICK_COUNT * INDEX_COUNT];
 
             for (int i = 0; i < GLOWSTICK_COUNT; i++)
             {
-                int vi = i * 4;
-                int ii = i * 6;
+                int vi = i * VERTEX_COUNT;
+                int ii = i * INDEX_COUNT;
 
                 // The quad is 0.7 wide and 1 tall, which gives the narrow stick shape.
                 vertices[vi] = new VertexPosition(new Vector3(-0.35f, -0.5f, i));

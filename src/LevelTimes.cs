@@ -313,8 +313,8 @@ namespace GrowingPains
       lock (leveltimeslock)
       {
         // Nine levels by three difficulties.
-        levels = new Level[9,3];
-        for (int i=0; i<9; i++)
+        levels = new Level[LevelStore.LEVEL_COUNT,3];
+        for (int i=0; i<LevelStore.LEVEL_COUNT; i++)
           for (int j=0; j<3; j++)
           {
             levels[i,j] = new Level();
@@ -325,7 +325,7 @@ namespace GrowingPains
     public static void New(int level, Difficulty difficulty, Entry newentry)
     {
       // Levels of 9 or more are ignored; difficulty is not range-checked.
-      if (level >= 9)
+      if (level >= LevelStore.LEVEL_COUNT)
         return;
       
       lock (leveltimeslock)
@@ -338,7 +338,7 @@ namespace GrowingPains
     public static bool FoldInNewEntries()
     {
       bool changed = false;
-      for (int i=0; i<9; i++)
+      for (int i=0; i<LevelStore.LEVEL_COUNT; i++)
       {
         for (int j=0; j<3; j++)
         {
@@ -386,7 +386,7 @@ namespace GrowingPains
       {
         writer.Write(SAVE_GAME_VERSION);
 
-        for (int i=0; i<9; i++)
+        for (int i=0; i<LevelStore.LEVEL_COUNT; i++)
           for (int j=0; j<3; j++)
             levels[i, j].Save(writer);
       }
@@ -401,7 +401,7 @@ namespace GrowingPains
         if (save_game_version != SAVE_GAME_VERSION)
           return false;
         
-        for (int i=0; i<9; i++)
+        for (int i=0; i<LevelStore.LEVEL_COUNT; i++)
           for (int j=0; j<3; j++)
             levels[i, j].Load(reader);
             

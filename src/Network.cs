@@ -221,7 +221,7 @@ namespace GrowingPains
                 return;
             }
 
-            if (senddelay == 0 && sendlevel < 9)
+            if (senddelay == 0 && sendlevel < LevelStore.LEVEL_COUNT)
             {
                 SendDataOptions options = SendDataOptions.Reliable;
                 while (writer.Length < PACKET_SIZE_CUTOFF && GetNextEntry())
@@ -234,7 +234,7 @@ namespace GrowingPains
                         entries[0].Save(writer);
                     }
                 }
-                if (sendlevel >= 9)
+                if (sendlevel >= LevelStore.LEVEL_COUNT)
                 {
                     writer.Write((byte)255);
                     options = SendDataOptions.ReliableInOrder;
@@ -260,7 +260,7 @@ namespace GrowingPains
                     }
                     Difficulty diff = (Difficulty)reader.ReadByte();
                     LevelTimes.Entry entry = new LevelTimes.Entry(reader);
-                    if (level >= 9)
+                    if (level >= LevelStore.LEVEL_COUNT)
                         continue;
                     if (diff != Difficulty.Easy && diff != Difficulty.Medium && diff != Difficulty.Hard)
                         continue;
@@ -283,7 +283,7 @@ namespace GrowingPains
                 {
                     senddifficulty = Difficulty.Easy;
                     sendlevel++;
-                    if (sendlevel == 9)
+                    if (sendlevel == LevelStore.LEVEL_COUNT)
                         return false;
                 }
             }

@@ -469,7 +469,7 @@ namespace GrowingPains
 
         private void DrawLevelNumbers(Map map)
         {
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < LevelStore.LEVEL_COUNT; i++)
             {
                 float dist = Math.Abs(i - shownlevel);
                 Vector2 pos = new Vector2(-384.0f, -320);

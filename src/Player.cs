@@ -672,7 +672,7 @@ namespace GrowingPains
 				// The body bursts into 48 blobs, each 0.4 of the size, placed at random inside the
 				// old box and carrying the current velocity plus the hit. A second call does
 				// nothing while dead.
-				deadblobs = new PlayerBlob[48];
+				deadblobs = new PlayerBlob[PlayerBlob.BLOB_COUNT];
 
 				for (int i = 0; i < deadblobs.Length; i++) {
 					// Create a blob in a random position!

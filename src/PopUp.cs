@@ -184,7 +184,7 @@ namespace GrowingPains
             Color color = new Color(1, 1, 1, alpha);
             Vector2 pos = new Vector2(Global.screenWidth / 2.0f, Global.screenHeight / 2 - size.Y / 2);
 
-            pos.Y += Global.ScaleToScreen(64); // padding on top
+            pos.Y += Global.ScaleToScreen(PADDING); // padding on top
             // Small nudge up so the title sits visually centred in its top padding.
             pos.Y -= Global.ScaleToScreen(8); // accurateer
             TextMan.DrawDropText(ContentStore.gamefont, batch, title, pos, color, Global.ScaleToScreen(TITLE_SCALE), TextMan.DrawFlags.HorCentre);
@@ -201,7 +201,7 @@ namespace GrowingPains
                     color = new Color(0.5f, 0.5f, 0.5f, alpha);
 
                 TextMan.DrawDropText(ContentStore.gamefont, batch, options[i], pos, color, Global.ScaleToScreen(OPT_SCALE), TextMan.DrawFlags.HorCentre);
-                pos.Y += Global.ScaleToScreen(64);
+                pos.Y += Global.ScaleToScreen(OPT_SPACING);
             }
 
             batch.End();
