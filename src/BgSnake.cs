@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Collections.Generic;
-using Color = Microsoft.Xna.Framework.Color;
 
 namespace GrowingPains
 {
@@ -43,7 +42,7 @@ namespace GrowingPains
 			list=new List<BgSnake>();
 			for(int i=0;i<MAX_SNAKES;i++)
 			{
-				float hueoffset = (float)i/(float)MAX_SNAKES - 0.5f;
+				float hueoffset = (float)i/MAX_SNAKES - 0.5f;
 
 				list.Add( new BgSnake(map,hueoffset) );
 			}

@@ -44,8 +44,6 @@ namespace GrowingPains
 
             public static void StaticInit()
             {
-                int segs = CIRCLE_SEGS;
-
                 // Each instance stores its index in Z so the instancing code can tell the copies
                 // apart.
                 VertexPositionColor[] vertices = new VertexPositionColor[BOMB_COUNT * VERTEX_COUNT];
@@ -56,19 +54,20 @@ namespace GrowingPains
                     int vi = i * VERTEX_COUNT;
                     int ii = i * INDEX_COUNT;
 
-                    for (int j = 0; j < segs; j++)
+                    for (int j = 0; j < CIRCLE_SEGS; j++)
                     {
-                        float angle = MathHelper.TwoPi * j / segs;
+                        float angle = MathHelper.TwoPi * j / CIRCLE_SEGS;
                         Vector2 ofs = Global.AngleDistToVector(angle, 0.5f);
                         vertices[vi + j] = new VertexPositionColor(new Vector3(ofs, i), Color.White);
                         indices[ii + j * 3 + 0] = (short)(vi + j);
                         // The modulo wraps the last segment back to vertex 0 so the circle closes.
-                        indices[ii + j * 3 + 1] = (short)(vi + (j + 1) % segs);
-                        // Third corner is the centre vertex, written after the loop at vi + segs.
-                        indices[ii + j * 3 + 2] = (short)(vi + segs);
+                        indices[ii + j * 3 + 1] = (short)(vi + (j + 1) % CIRCLE_SEGS);
+                        // Third corner is the centre vertex, written after the loop at
+                        // vi + CIRCLE_SEGS.
+                        indices[ii + j * 3 + 2] = (short)(vi + CIRCLE_SEGS);
                     }
 
-                    vertices[vi + segs] = new VertexPositionColor(new Vector3(0, 0, i), Color.White);
+                    vertices[vi + CIRCLE_SEGS] = new VertexPositionColor(new Vector3(0, 0, i), Color.White);
                 }
 
                 instances = new Instances<VertexPositionColor>(vertices, indices, VERTEX_COUNT, INDEX_COUNT, BOMB_COUNT);
@@ -250,8 +249,8 @@ namespace GrowingPains
             Vector2 newvec = Vector2.Zero;
             // Solves for the launch velocity that reaches the player in bombtime frames under
             // constant gravity. 0.0025 is half of Bomb.GRAVITY, so diff.Y = vy*t + 0.0025*t*t.
-            newvec.Y = (diff.Y - 0.0025f * bombtime * bombtime) / (float)bombtime;
-            newvec.X = diff.X / (float)bombtime;
+            newvec.Y = (diff.Y - 0.0025f * bombtime * bombtime) / bombtime;
+            newvec.X = diff.X / bombtime;
 
             angle = Global.VectorToAngle(newvec);
 

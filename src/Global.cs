@@ -78,7 +78,6 @@ internal static class Global {
 
 	//get the opposite direction
 	public static Direction Opposite(Direction dirn) {
-		Direction result = Direction.None;
 		// Only the first set flag is honoured, checked in the order Up, Down, Left, Right; None or
 		// an unknown value gives None.
 		if ((dirn & Direction.Up) != 0) {
@@ -93,7 +92,7 @@ internal static class Global {
 		if ((dirn & Direction.Right) != 0) {
 			return Direction.Left;
 		}
-		return result;
+		return Direction.None;
 	}
 
 	//change value towards 0 by amount (doesn't cross 0)

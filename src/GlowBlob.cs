@@ -141,8 +141,7 @@ internal class GlowBlob : GameObject {
 
 	public override void Draw(Map map) {
 		int draw = curpos;
-		float thishue = hue;
-		var color = Colors.HSVtoColor(thishue, 1, 1);
+		var color = Colors.HSVtoColor(hue, 1, 1);
 		do {
 			// Drawing starts at the oldest point; once expiring, it stops at endpos so the tail
 			// shrinks.

@@ -80,7 +80,7 @@ namespace GrowingPains
 			eyeindices = new short[EYE_DIV * 3];
 			for (int i = 0; i < EYE_DIV; i++) {
 				Vector2 p = new Vector2(EYE_XPOS, EYE_YPOS);
-				p += Global.AngleDistToVector((float)i * MathHelper.TwoPi / EYE_DIV,
+				p += Global.AngleDistToVector(i * MathHelper.TwoPi / EYE_DIV,
 					0.2f); 
 				eyeverts[i] = new VertexPositionColor(new Vector3(p, 0),
 					Color.Black);
@@ -165,7 +165,7 @@ namespace GrowingPains
 
 			// Per-frame growth factor so that size doubles every DOUBLE_TIME frames: e^(ln2/700)
 			// is about 1.00099, and 1.00099^700 is about 2.
-			scale_rate = (float)Math.Pow(Math.E, Math.Log(2) / (double)DOUBLE_TIME);
+			scale_rate = (float)Math.Pow(Math.E, Math.Log(2) / DOUBLE_TIME);
 			powerbar = new PowerBar();
 			power = MAX_POWER;
 
@@ -680,9 +680,9 @@ namespace GrowingPains
 					Vector2 pos = Vector2.Zero;
 					Vector2 newsize = scale * 0.4f;
 
-					pos.X = (float)this.pos.X + newsize.X / 2 +
+					pos.X = this.pos.X + newsize.X / 2 +
 						Global.RndFloat(scale.X - newsize.X);
-					pos.Y = (float)this.pos.Y + newsize.Y / 2 +
+					pos.Y = this.pos.Y + newsize.Y / 2 +
 						Global.RndFloat(scale.Y - newsize.Y);
 					deadblobs[i] = new PlayerBlob(pos, vector + hitvector, newsize);
 				}

@@ -30,8 +30,6 @@ namespace GrowingPains
 
         public static void StaticInit()
         {
-            int segs = CIRCLE_SEGS;
-
             VertexPositionColor[] vertices = new VertexPositionColor[BLOB_COUNT * VERTEX_COUNT];
             short[] indices = new short[BLOB_COUNT * INDEX_COUNT];
 
@@ -48,18 +46,18 @@ namespace GrowingPains
                 int vi = i * VERTEX_COUNT;
                 int ii = i * INDEX_COUNT;
 
-                for (int j = 0; j < segs; j++)
+                for (int j = 0; j < CIRCLE_SEGS; j++)
                 {
-                    float angle = MathHelper.TwoPi * j / segs;
+                    float angle = MathHelper.TwoPi * j / CIRCLE_SEGS;
                     Vector2 ofs = Global.AngleDistToVector(angle, 0.5f);
                     vertices[vi + j] = new VertexPositionColor(new Vector3(ofs, i), col);
 
                     indices[ii + j * 3 + 0] = (short)(vi + j);
-                    indices[ii + j * 3 + 1] = (short)(vi + (j + 1) % segs);
-                    indices[ii + j * 3 + 2] = (short)(vi + segs);
+                    indices[ii + j * 3 + 1] = (short)(vi + (j + 1) % CIRCLE_SEGS);
+                    indices[ii + j * 3 + 2] = (short)(vi + CIRCLE_SEGS);
                 }
 
-                vertices[vi + segs] = new VertexPositionColor(new Vector3(0, 0, i), col);
+                vertices[vi + CIRCLE_SEGS] = new VertexPositionColor(new Vector3(0, 0, i), col);
             }
 
             instances = new Instances<VertexPositionColor>(vertices, indices, VERTEX_COUNT, INDEX_COUNT, BLOB_COUNT);
@@ -86,8 +84,8 @@ namespace GrowingPains
 
             // Dividing by Tan(MAX_ANGLE) scales each component to the range [0,1] before its sign
             // is randomised.
-            vector.X = 1f * (float)Math.Tan(anglex) / MAX_VALUE;
-            vector.Y = 1f * (float)Math.Tan(angley) / MAX_VALUE;
+            vector.X = (float)Math.Tan(anglex) / MAX_VALUE;
+            vector.Y = (float)Math.Tan(angley) / MAX_VALUE;
 
             if (Global.rnd.Next(2) == 0)
                 vector.X = -vector.X;

@@ -167,7 +167,7 @@ namespace GrowingPains
             // count as further away.
             if (scale < 1.0f)
                 scale = 1.0f / scale;
-            float offset = (float)System.Math.Log((double)scale);
+            float offset = (float)System.Math.Log(scale);
 
             // keep adding after a certain point
             if (offset > 0.5f)
