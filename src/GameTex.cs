@@ -158,11 +158,11 @@ namespace GrowingPains
             Rectangle src = srcrect ?? new Rectangle(0, 0, tex.Width, tex.Height);
 
             // part of the source rectangle
-            Rectangle dst = new Rectangle((int)(src.X + src.Width * tl.X), (int)(src.Y + src.Height * tl.Y),
+            Rectangle part = new Rectangle((int)(src.X + src.Width * tl.X), (int)(src.Y + src.Height * tl.Y),
                 (int)(src.Width * (br.X - tl.X)), (int)(src.Height * (br.Y - tl.Y)));
 
             // draw
-            batch.Draw(tex, pos, dst, color);
+            batch.Draw(tex, pos, part, color);
         }
     }
 }

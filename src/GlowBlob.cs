@@ -18,21 +18,21 @@ internal class GlowBlob : GameObject {
 	public static void StaticInit() {
 		VertexPositionColor[] verts = new VertexPositionColor[GLOWBLOB_COUNT * VERTEX_COUNT];
 		short[] indices = new short[GLOWBLOB_COUNT * INDEX_COUNT];
-		for (int blobcount = 0; blobcount < GLOWBLOB_COUNT; ++blobcount) {
-			int firstvert = blobcount * VERTEX_COUNT;
-			int firstind = blobcount * INDEX_COUNT;
+		for (int blob = 0; blob < GLOWBLOB_COUNT; ++blob) {
+			int firstvert = blob * VERTEX_COUNT;
+			int firstind = blob * INDEX_COUNT;
 			for (int i = 0; i < CIRCLE_SEGS; ++i) {
 				var angle = MathHelper.TwoPi * i / CIRCLE_SEGS;
 				var position = Global.AngleDistToVector(angle, 0.5f);
 				verts[firstvert + i] = new VertexPositionColor(
-					new Vector3(position, blobcount), Color.White
+					new Vector3(position, blob), Color.White
 				);
 				indices[firstind + i * 3] = (short)(firstvert + i);
 				indices[firstind + i * 3 + 1] = (short)(firstvert + (i+1) % CIRCLE_SEGS);
 				indices[firstind + i * 3 + 2] = (short)(firstvert + CIRCLE_SEGS);
 			}
 			verts[firstvert + CIRCLE_SEGS] = new VertexPositionColor(
-				new Vector3(0, 0, blobcount), Color.White
+				new Vector3(0, 0, blob), Color.White
 			);
 		}
 		instances = new Instances<VertexPositionColor>(

@@ -64,13 +64,13 @@ internal class Laser : Mover {
 		}
 		// Base geometry holds 8 vertices for two quads, 16 for the circle rim and one centre,
 		// giving 25, and 12 quad indices plus 48 circle indices, giving 60.
-		VertexPositionColor[] Bverts = new VertexPositionColor[LASER_COUNT * VERTEX_COUNT];
-		short[] Bindices = new short[LASER_COUNT * INDEX_COUNT];
+		VertexPositionColor[] baseverts = new VertexPositionColor[LASER_COUNT * VERTEX_COUNT];
+		short[] baseindices = new short[LASER_COUNT * INDEX_COUNT];
 		for (int i = 0; i < LASER_COUNT; ++i) {
-			CreateBase(ref Bverts, ref Bindices, i);
+			CreateBase(ref baseverts, ref baseindices, i);
 		}
 		instances = new Instances<VertexPositionColor>(
-			Bverts, Bindices,
+			baseverts, baseindices,
 			VERTEX_COUNT, INDEX_COUNT,
 			LASER_COUNT
 		);
@@ -274,8 +274,8 @@ internal class Laser : Mover {
 	//draw the laser
 	public override void Draw(Map map) {
 		float angle = Global.AngleFromDirn(dirn);
-		var angle1 = Global.AngleDistToVector(angle - MathHelper.PiOver2, THICKNESS * scale.X);
-		var angle2 = Global.AngleDistToVector(angle + MathHelper.PiOver2, THICKNESS * scale.X);
+		var offset1 = Global.AngleDistToVector(angle - MathHelper.PiOver2, THICKNESS * scale.X);
+		var offset2 = Global.AngleDistToVector(angle + MathHelper.PiOver2, THICKNESS * scale.X);
 		var toppos = pos;
 		if (dirn == Direction.Up) {
 			toppos += new Vector2(scale.X/2, 0);
@@ -287,12 +287,12 @@ internal class Laser : Mover {
 			toppos += new Vector2(scale.X, scale.Y/2);
 		}
 		// This claims beam slot nextid, so Reset must clear it each frame.
-		verts[nextid*6].Position = new Vector3(toppos + angle2, 0);
+		verts[nextid*6].Position = new Vector3(toppos + offset2, 0);
 		verts[nextid*6+1].Position = new Vector3(toppos, 0);
-		verts[nextid*6+2].Position = new Vector3(toppos + angle1, 0);
-		verts[nextid*6+3].Position = new Vector3(hitpos + angle2, 0);
+		verts[nextid*6+2].Position = new Vector3(toppos + offset1, 0);
+		verts[nextid*6+3].Position = new Vector3(hitpos + offset2, 0);
 		verts[nextid*6+4].Position = new Vector3(hitpos, 0);
-		verts[nextid*6+5].Position = new Vector3(hitpos + angle1, 0);
+		verts[nextid*6+5].Position = new Vector3(hitpos + offset1, 0);
 		nextid++;
 		for (int i = 0; i < sparks.Length; ++i) {
 			sparks[i].Draw();

@@ -181,32 +181,32 @@ namespace GrowingPains
 			}
 
 			int tlempty, tlsolid;
-			int tremtpy, trsolid;
+			int trempty, trsolid;
 			int blempty, blsolid;
-			int bremtpy, brsolid;
+			int brempty, brsolid;
 
 			tl.FindMostSplits( out tlempty, out tlsolid );
-			tr.FindMostSplits( out tremtpy, out trsolid );
+			tr.FindMostSplits( out trempty, out trsolid );
 			bl.FindMostSplits( out blempty, out blsolid );
-			br.FindMostSplits( out bremtpy, out brsolid );
+			br.FindMostSplits( out brempty, out brsolid );
 
 			int tlsum = tlempty+tlsolid;
-			int trsum = tremtpy+trsolid;
+			int trsum = trempty+trsolid;
 			int blsum = blempty+blsolid;
-			int brsum = bremtpy+brsolid;
+			int brsum = brempty+brsolid;
 
 			// Counts reach 65536 and their sums twice that, so the products are taken in long.
 			long scale = Math.Max( Math.Max(tlsum,trsum), Math.Max(blsum,brsum) );
 			tlempty = (int)(tlempty*scale/tlsum);
 			tlsolid = (int)(tlsolid*scale/tlsum);
-			tremtpy = (int)(tremtpy*scale/trsum);
+			trempty = (int)(trempty*scale/trsum);
 			trsolid = (int)(trsolid*scale/trsum);
 			blempty = (int)(blempty*scale/blsum);
 			blsolid = (int)(blsolid*scale/blsum);
-			bremtpy = (int)(bremtpy*scale/brsum);
+			brempty = (int)(brempty*scale/brsum);
 			brsolid = (int)(brsolid*scale/brsum);
 
-			empty = tlempty + tremtpy + blempty + bremtpy;
+			empty = tlempty + trempty + blempty + brempty;
 			solid = tlsolid + trsolid + blsolid + brsolid;
 
 			// Ties count as mostly empty.

@@ -104,9 +104,9 @@ namespace GrowingPains
             forward.Normalize();
             // The tail sits at pos and the tip 0.4 * scale ahead along the direction of travel,
             // dimmer at the tail and brighter at the tip.
-            Vector2 tipof = pos + forward * 0.4f * scale;
+            Vector2 tip = pos + forward * 0.4f * scale;
             verts[nextid * 2] = new VertexPositionColor(new Vector3(pos, 0), new Color(0.5f, 0.5f, 0.5f, alpha));
-            verts[nextid * 2 + 1] = new VertexPositionColor(new Vector3(tipof, 0), new Color(1f, 1f, 1f, alpha));
+            verts[nextid * 2 + 1] = new VertexPositionColor(new Vector3(tip, 0), new Color(1f, 1f, 1f, alpha));
             nextid++;
         }
     }

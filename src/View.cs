@@ -76,9 +76,9 @@ namespace GrowingPains
 
 		public static void LoadAll( BinaryReader reader )
 		{
-			int num = reader.ReadInt32();
-			views = new List<View>(num);
-			for( int i=0; i < num; i++ )
+			int count = reader.ReadInt32();
+			views = new List<View>(count);
+			for( int i=0; i < count; i++ )
 			{
 				views.Add( new View( reader ) );
 			}
