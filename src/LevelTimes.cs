@@ -57,9 +57,6 @@ namespace GrowingPains
 
     class Level
     {
-      /// <summary>
-      /// Not used by the code shown here.
-      /// </summary>
       const int MAX_RECORDINGS = 20;
       
       List<Entry> entries;

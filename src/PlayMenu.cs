@@ -586,8 +586,7 @@ namespace GrowingPains
                     color = new Vector4(1, 0, 0, 1);
                 if (i == 0)
                     color.W = 1 - leaderaddpos;
-                // The extra last row fades in as the top row fades out. A list of fewer than
-                // SHOWN_ENTRIES+1 entries still fades its true last row here.
+                // The extra last row fades in as the top row fades out.
                 if (i == leaderlist.Length - 1)
                     color.W = leaderaddpos;
                 // Colour is premultiplied by alpha so the fade blends correctly.
