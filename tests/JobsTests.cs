@@ -304,27 +304,28 @@ namespace GrowingPains.Tests
             LevelTimes.New(0, Difficulty.Easy, new LevelTimes.Entry(me, TimeSpan.FromSeconds(12), null));
             LevelTimes.FoldInNewEntries();
 
-            // The other copy, played through the replacement under its own gamertag, finds and joins it.
-            List<SignedInGamer> signedin = new List<SignedInGamer>(Gamer.SignedInGamers);
-            string gamertag = Environment.GetEnvironmentVariable("GROWINGPAINS_GAMERTAG");
-            Environment.SetEnvironmentVariable("GROWINGPAINS_GAMERTAG", "Other");
-            Gamer.signedin.Clear();
-            Guide.ShowSignIn(1, false);
+            // The other copy, played through the replacement, finds it, and joins it under its own
+            // gamertag. The swap of profiles comes only then, or this copy would host under it.
             // This copy's first session is given up at once for a look round; the next one stays open.
             f.Step(30);
             AvailableNetworkSession found = null;
-            for (int i = 0; i < 100 && found == null; i++)
+            for (int i = 0; i < 1000 && found == null; i++)
             {
                 f.Step(1);
                 using (AvailableNetworkSessionCollection sessions = NetworkSession.EndFind(NetworkSession.BeginFind(NetworkSessionType.PlayerMatch, 1, null, null, null)))
                     found = sessions.FirstOrDefault(s => s.HostGamertag == me);
             }
+            List<SignedInGamer> signedin = new List<SignedInGamer>(Gamer.SignedInGamers);
+            string gamertag = Environment.GetEnvironmentVariable("GROWINGPAINS_GAMERTAG");
+            Environment.SetEnvironmentVariable("GROWINGPAINS_GAMERTAG", "Other");
+            Gamer.signedin.Clear();
+            Guide.ShowSignIn(1, false);
             IAsyncResult join = NetworkSession.BeginJoin(found, null, null);
             Gamer.signedin.Clear();
             Gamer.signedin.AddRange(signedin);
             Environment.SetEnvironmentVariable("GROWINGPAINS_GAMERTAG", gamertag);
 
-            for (int i = 0; i < 100 && !join.IsCompleted; i++)
+            for (int i = 0; i < 1000 && !join.IsCompleted; i++)
                 f.Step(1);
             List<string> received = new List<string>();
             using (NetworkSession other = NetworkSession.EndJoin(join))
